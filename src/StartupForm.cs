@@ -1,0 +1,329 @@
+using Bunifu.Framework.UI;
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Threading;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace Cleanerr
+{
+    public class StartupForm : Form
+    {
+        private static Mutex singleton = new Mutex(true, "Cleanerr");
+        private int value;
+        private string oldexepath;
+        private int version2;
+        private int loadform;
+        int version = 1151;
+        private bool readytoload;
+        private bool uptodate;
+        public bool startMinimized;
+        private System.ComponentModel.IContainer components;
+        private Bunifu.Framework.UI.BunifuElipse bunifuElipse1;
+        private System.Windows.Forms.Label label1;
+        private System.Windows.Forms.Label updatestatus;
+        private System.Windows.Forms.Timer timer1;
+        private System.Windows.Forms.Timer update;
+        private System.Windows.Forms.Timer update2;
+        private System.Windows.Forms.Timer update3;
+        private System.Windows.Forms.Timer Checkupdate;
+        private System.Windows.Forms.Timer timer2;
+
+        public StartupForm(string parameter)
+        {
+            InitializeComponent();
+            MinimizeApp(parameter);
+            Load += StartupForm_Load;
+            if(startMinimized == true)
+            {
+                Hide();
+            }
+        } 
+        public void MinimizeApp(string parameter)
+        {
+            MessageBox.Show("Parameter: " + parameter);
+            if(parameter == "/StartMinimized")
+            {
+                WindowState = FormWindowState.Minimized;
+                Hide();
+                startMinimized = true;
+            }   
+        }
+        private void StartupForm_Load(object sender, EventArgs e)
+        {
+            string path = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            CenterToScreen();
+            string processName = Process.GetCurrentProcess().ProcessName;
+            bool flag = !singleton.WaitOne(TimeSpan.Zero, exitContext: true);
+            if (flag)
+            {
+                MessageBox.Show("There is already another instance running!");
+                System.Windows.Forms.Application.Exit();
+            }
+            Checkupdate.Start();
+        }
+        private void Label1_Click(object sender, EventArgs e)
+        {
+        }
+        private void Timer1_Tick(object sender, EventArgs e)
+        {
+            timer1.Stop();
+            MessageBox.Show("timer1");
+            MainForm mainForm = new MainForm();
+            Hide();
+            mainForm.Show();
+        }
+        private void Update_Tick(object sender, EventArgs e)
+        {
+            WebRequest webRequest = WebRequest.Create("https://updates.example/versioncleanerr.txt");
+            webRequest.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
+            using (WebResponse response = webRequest.GetResponse())
+            {
+                using (Stream stream = response.GetResponseStream())
+                {
+                    using (StreamReader streamReader = new StreamReader(stream))
+                    {
+                        string text = streamReader.ReadToEnd();
+                        if (version.ToString() != text)
+                        {
+                            updatestatus.Text = "Starting update";
+                            update2.Start();
+                            update.Stop();
+                        }
+                        else
+                        {
+                            uptodate = true;
+                            update.Stop();
+                            MessageBox.Show("update");
+                            update3.Start();
+                        }
+                    }
+                }
+            }
+        }
+        private void Update2_Tick(object sender, EventArgs e)
+        {
+            updatestatus.Text = "Downloading update";
+            update2.Stop();
+            MessageBox.Show("update2");
+            string text = @"C:\Users\Public\Documents\CleanerrPath.txt";
+            bool flag = File.Exists(text);
+            if (flag)
+            {
+                using (StreamReader streamReader = File.OpenText(text))
+                {
+                    string text2 = "";
+                    while ((text2 = streamReader.ReadLine()) != null)
+                    {
+                        oldexepath = text2;
+                    }
+                    streamReader.Close();
+                }
+            }
+            bool flag2 = File.Exists(oldexepath);
+            if (flag2)
+            {
+                File.Delete(oldexepath);
+                File.Delete(text);
+            }
+            string text3 = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            char[] array = new char[8];
+            Random random = new Random();
+            for (int i = 0; i < array.Length; i++)
+            {
+                array[i] = text3[random.Next(text3.Length)];
+            }
+            new string(array);
+            string text4 = "Cleanerr";
+            string text5 = Directory.GetCurrentDirectory() + "/" + text4 + ".exe";
+            string text6 = Directory.GetCurrentDirectory() + "/oldCleanerr.exe";
+            bool flag3 = File.Exists(text5);
+            if (flag3)
+            {
+                File.Move(text5, text6);
+            }
+            WebClient webClient = new WebClient();
+            webClient.DownloadProgressChanged += myWebClient_DownloadProgressChanged;
+            webClient.DownloadFile("https://downloads.example/Cleanerr.exe", Directory.GetCurrentDirectory() + "/" + text4 + ".exe");
+            long num = Convert.ToInt64(webClient.ResponseHeaders["Content-Length"]) / 1024L / 1024L;
+            updatestatus.Text = "Downloading update Update size: " + num + " MB";
+            Process.Start(Directory.GetCurrentDirectory() + "/" + text4 + ".exe");
+            System.Windows.Forms.Application.Exit();
+        }
+        private void Update3_Tick(object sender, EventArgs e)
+        {
+            update3.Stop();
+            MessageBox.Show("update3");
+            FileInfo fileInfo = new FileInfo(Process.GetCurrentProcess().MainModule.FileName);
+            DriveInfo driveInfo = new DriveInfo(fileInfo.Directory.Root.Name);
+            string text = Directory.GetCurrentDirectory() + "/oldCleanerr.exe";
+            bool flag = File.Exists(text);
+            if (flag)
+            {
+                File.Delete(text);
+            }            
+            if(startMinimized == false)
+            {
+                timer1.Start();
+            }
+        }
+        private void myWebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
+        {
+        }
+        private void Checkupdate_Tick(object sender, EventArgs e)
+        {
+            Checkupdate.Stop();
+            MessageBox.Show("Checkupdate");
+            bool flag = false;
+            updatestatus.Text = "Checking internet connection...";
+            try
+            {
+                using (WebClient webClient = new WebClient())
+                {
+                    using (webClient.OpenRead("http://google.com/generate_204"))
+                    {
+                        flag = true;
+                    }
+                }
+            }
+            catch
+            {
+                flag = false;
+            }
+            bool flag2 = flag;
+            if (flag2)
+            {
+                updatestatus.Text = "Checking for updates...";
+            }
+            if (flag == true)
+            {
+                WebRequest webRequest = WebRequest.Create("https://updates.example/versioncleanerr.txt");
+                webRequest.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
+                HttpWebResponse httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
+                bool flag3 = httpWebResponse == null || httpWebResponse.StatusCode != HttpStatusCode.OK;
+                if (flag3)
+                {
+                    updatestatus.Text = "Could not connect";
+                }
+                else
+                {
+                    update.Start();
+                }
+            }
+            else
+            {
+                updatestatus.Text = "No internet connection";
+                return;
+            }
+        }
+        private void Timer2_Tick(object sender, EventArgs e)
+        {
+            timer2.Stop();
+            MessageBox.Show("timer2");
+            MainForm mainForm = new MainForm();
+            Hide();
+            mainForm.Show();
+            mainForm.exit();
+            Automationform automationform = new Automationform();
+            automationform.StartupClean();
+        }
+        protected override void Dispose(bool disposing)
+        {
+            bool flag = disposing && components != null;
+            if (flag)
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(StartupForm));
+            this.bunifuElipse1 = new Bunifu.Framework.UI.BunifuElipse(this.components);
+            this.label1 = new System.Windows.Forms.Label();
+            this.updatestatus = new System.Windows.Forms.Label();
+            this.timer1 = new System.Windows.Forms.Timer(this.components);
+            this.update = new System.Windows.Forms.Timer(this.components);
+            this.update2 = new System.Windows.Forms.Timer(this.components);
+            this.update3 = new System.Windows.Forms.Timer(this.components);
+            this.Checkupdate = new System.Windows.Forms.Timer(this.components);
+            this.timer2 = new System.Windows.Forms.Timer(this.components);
+            this.SuspendLayout();
+            // 
+            // bunifuElipse1
+            // 
+            this.bunifuElipse1.ElipseRadius = 5;
+            this.bunifuElipse1.TargetControl = this;
+            // 
+            // label1
+            // 
+            this.label1.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.label1.Font = new System.Drawing.Font("Doppio One", 24F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.label1.ForeColor = System.Drawing.Color.White;
+            this.label1.Location = new System.Drawing.Point(0, 0);
+            this.label1.Name = "label1";
+            this.label1.Size = new System.Drawing.Size(291, 152);
+            this.label1.TabIndex = 0;
+            this.label1.Text = "Cleanerr";
+            this.label1.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
+            this.label1.Click += new System.EventHandler(this.Label1_Click);
+            // 
+            // updatestatus
+            // 
+            this.updatestatus.Font = new System.Drawing.Font("Arial", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+            this.updatestatus.ForeColor = System.Drawing.Color.White;
+            this.updatestatus.Location = new System.Drawing.Point(0, 119);
+            this.updatestatus.Name = "updatestatus";
+            this.updatestatus.Size = new System.Drawing.Size(291, 31);
+            this.updatestatus.TabIndex = 1;
+            this.updatestatus.Text = "Checking for updates...";
+            this.updatestatus.TextAlign = System.Drawing.ContentAlignment.BottomCenter;
+            // 
+            // timer1
+            // 
+            this.timer1.Interval = 1000;
+            this.timer1.Tick += new System.EventHandler(this.Timer1_Tick);
+            // 
+            // update
+            // 
+            this.update.Tick += new System.EventHandler(this.Update_Tick);
+            // 
+            // update2
+            // 
+            this.update2.Tick += new System.EventHandler(this.Update2_Tick);
+            // 
+            // update3
+            // 
+            this.update3.Tick += new System.EventHandler(this.Update3_Tick);
+            // 
+            // Checkupdate
+            // 
+            this.Checkupdate.Interval = 500;
+            this.Checkupdate.Tick += new System.EventHandler(this.Checkupdate_Tick);
+            // 
+            // timer2
+            // 
+            this.timer2.Interval = 1000;
+            this.timer2.Tick += new System.EventHandler(this.Timer2_Tick);
+            // 
+            // StartupForm
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.BackColor = System.Drawing.Color.FromArgb(((int)(((byte)(26)))), ((int)(((byte)(24)))), ((int)(((byte)(37)))));
+            this.ClientSize = new System.Drawing.Size(291, 152);
+            this.Controls.Add(this.updatestatus);
+            this.Controls.Add(this.label1);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.None;
+            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
+            this.Name = "StartupForm";
+            this.Text = "CleanerrUpdater";
+            this.ResumeLayout(false);
+        }
+    }
+}
