@@ -1,6 +1,7 @@
 using Bunifu.Framework.UI;
 using System;
 using System.ComponentModel;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -79,7 +80,7 @@ namespace Cleanerr
         }
         private void Update_Tick(object sender, EventArgs e)
         {
-            WebRequest webRequest = WebRequest.Create("https://updates.example/versioncleanerr.txt");
+            WebRequest webRequest = WebRequest.Create(ConfigurationManager.AppSettings["VersionUrl"]);
             webRequest.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
             using (WebResponse response = webRequest.GetResponse())
             {
@@ -148,7 +149,7 @@ namespace Cleanerr
             }
             WebClient webClient = new WebClient();
             webClient.DownloadProgressChanged += myWebClient_DownloadProgressChanged;
-            webClient.DownloadFile("https://downloads.example/Cleanerr.exe", Directory.GetCurrentDirectory() + "/" + text4 + ".exe");
+            webClient.DownloadFile(ConfigurationManager.AppSettings["DownloadUrl"], Directory.GetCurrentDirectory() + "/" + text4 + ".exe");
             long num = Convert.ToInt64(webClient.ResponseHeaders["Content-Length"]) / 1024L / 1024L;
             updatestatus.Text = "Downloading update Update size: " + num + " MB";
             Process.Start(Directory.GetCurrentDirectory() + "/" + text4 + ".exe");
@@ -184,7 +185,7 @@ namespace Cleanerr
             {
                 using (WebClient webClient = new WebClient())
                 {
-                    using (webClient.OpenRead("http://google.com/generate_204"))
+                    using (webClient.OpenRead(ConfigurationManager.AppSettings["ConnectionCheckUrl"]))
                     {
                         flag = true;
                     }
@@ -201,7 +202,7 @@ namespace Cleanerr
             }
             if (flag == true)
             {
-                WebRequest webRequest = WebRequest.Create("https://updates.example/versioncleanerr.txt");
+                WebRequest webRequest = WebRequest.Create(ConfigurationManager.AppSettings["VersionUrl"]);
                 webRequest.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
                 HttpWebResponse httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
                 bool flag3 = httpWebResponse == null || httpWebResponse.StatusCode != HttpStatusCode.OK;
