@@ -1,4 +1,6 @@
+using Microsoft.CSharp;
 using System;
+using System.CodeDom.Compiler;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -68,6 +70,21 @@ namespace Cleanerr.Tests
             }
             Assert.False(mainWindow);
             Assert.True(endedByItself);
+        }
+
+        [Fact]
+        public void UpdateSwapsInTheNewBuildAndStartsIt()
+        {
+            File.WriteAllText("Cleanerr.exe", "old build");
+            CompilerParameters parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(folder, "new.exe") };
+            new CSharpCodeProvider().CompileAssemblyFromSource(parameters, "class Program { static void Main() { System.IO.File.WriteAllText(\"started\", \"\"); } }");
+            served["/Cleanerr.exe"] = File.ReadAllBytes("new.exe");
+            served["/versioncleanerr.txt"] = Encoding.ASCII.GetBytes("1152");
+            Run();
+            Assert.True(endedByItself);
+            Assert.Equal(served["/Cleanerr.exe"], File.ReadAllBytes("Cleanerr.exe"));
+            Assert.Equal("old build", File.ReadAllText("oldCleanerr.exe"));
+            Assert.True(SpinWait.SpinUntil(() => File.Exists("started"), 10000));
         }
 
         private void Run(params string[] args)
