@@ -171,6 +171,10 @@ namespace Cleanerr
             {
                 timer1.Start();
             }
+            else
+            {
+                timer2.Start();
+            }
         }
         private void myWebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
         {

@@ -87,6 +87,20 @@ namespace Cleanerr.Tests
             Assert.True(SpinWait.SpinUntil(() => File.Exists("started"), 10000));
         }
 
+        [Fact]
+        public void MinimizedStartEmptiesTheTempFolderAndEnds()
+        {
+            string temp = Path.GetTempPath();
+            Assert.NotEqual("/tmp", temp.TrimEnd('/'));
+            File.WriteAllText(Path.Combine(temp, "a.tmp"), "");
+            Directory.CreateDirectory(Path.Combine(temp, "folder"));
+            File.WriteAllText(Path.Combine(temp, "folder", "b.tmp"), "");
+            Run("/StartMinimized");
+            Assert.True(endedByItself);
+            Assert.False(File.Exists(Path.Combine(temp, "a.tmp")));
+            Assert.False(Directory.Exists(Path.Combine(temp, "folder")));
+        }
+
         private void Run(params string[] args)
         {
             HttpListener server = new HttpListener();
