@@ -17,6 +17,7 @@ namespace Cleanerr
         private static Mutex singleton = new Mutex(true, "Cleanerr");
         private int value;
         private string oldexepath;
+        private string path;
         private int version2;
         private int loadform;
         int version = 1151;
@@ -56,7 +57,7 @@ namespace Cleanerr
         }
         private void StartupForm_Load(object sender, EventArgs e)
         {
-            string path = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+            path = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             CenterToScreen();
             string processName = Process.GetCurrentProcess().ProcessName;
             bool flag = !singleton.WaitOne(TimeSpan.Zero, exitContext: true);
@@ -82,14 +83,25 @@ namespace Cleanerr
         {
             WebRequest webRequest = WebRequest.Create(ConfigurationManager.AppSettings["VersionUrl"]);
             webRequest.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
-            using (WebResponse response = webRequest.GetResponse())
+            WebResponse webResponse;
+            try
+            {
+                webResponse = webRequest.GetResponse();
+            }
+            catch (WebException)
+            {
+                update.Stop();
+                updatestatus.Text = "Could not connect";
+                return;
+            }
+            using (WebResponse response = webResponse)
             {
                 using (Stream stream = response.GetResponseStream())
                 {
                     using (StreamReader streamReader = new StreamReader(stream))
                     {
                         string text = streamReader.ReadToEnd();
-                        if (version.ToString() != text)
+                        if (version.ToString() != text.Trim())
                         {
                             updatestatus.Text = "Starting update";
                             update2.Start();
@@ -125,7 +137,7 @@ namespace Cleanerr
                     streamReader.Close();
                 }
             }
-            bool flag2 = File.Exists(oldexepath);
+            bool flag2 = File.Exists(oldexepath) && string.Equals(Path.GetDirectoryName(Path.GetFullPath(oldexepath)), path, StringComparison.OrdinalIgnoreCase);
             if (flag2)
             {
                 File.Delete(oldexepath);
@@ -140,19 +152,35 @@ namespace Cleanerr
             }
             new string(array);
             string text4 = "Cleanerr";
-            string text5 = Directory.GetCurrentDirectory() + "/" + text4 + ".exe";
-            string text6 = Directory.GetCurrentDirectory() + "/oldCleanerr.exe";
+            string text5 = path + "/" + text4 + ".exe";
+            string text6 = path + "/oldCleanerr.exe";
             bool flag3 = File.Exists(text5);
             if (flag3)
             {
+                File.Delete(text6);
                 File.Move(text5, text6);
             }
             WebClient webClient = new WebClient();
             webClient.DownloadProgressChanged += myWebClient_DownloadProgressChanged;
-            webClient.DownloadFile(ConfigurationManager.AppSettings["DownloadUrl"], Directory.GetCurrentDirectory() + "/" + text4 + ".exe");
+            try
+            {
+                webClient.DownloadFile(ConfigurationManager.AppSettings["DownloadUrl"], path + "/" + text4 + ".exe");
+            }
+            catch (WebException)
+            {
+                webClient.Dispose();
+                File.Delete(text5);
+                if (flag3)
+                {
+                    File.Move(text6, text5);
+                }
+                updatestatus.Text = "Could not connect";
+                return;
+            }
             long num = Convert.ToInt64(webClient.ResponseHeaders["Content-Length"]) / 1024L / 1024L;
+            webClient.Dispose();
             updatestatus.Text = "Downloading update Update size: " + num + " MB";
-            Process.Start(Directory.GetCurrentDirectory() + "/" + text4 + ".exe");
+            Process.Start(path + "/" + text4 + ".exe");
             System.Windows.Forms.Application.Exit();
         }
         private void Update3_Tick(object sender, EventArgs e)
@@ -161,7 +189,7 @@ namespace Cleanerr
             MessageBox.Show("update3");
             FileInfo fileInfo = new FileInfo(Process.GetCurrentProcess().MainModule.FileName);
             DriveInfo driveInfo = new DriveInfo(fileInfo.Directory.Root.Name);
-            string text = Directory.GetCurrentDirectory() + "/oldCleanerr.exe";
+            string text = path + "/oldCleanerr.exe";
             bool flag = File.Exists(text);
             if (flag)
             {
@@ -208,8 +236,17 @@ namespace Cleanerr
             {
                 WebRequest webRequest = WebRequest.Create(ConfigurationManager.AppSettings["VersionUrl"]);
                 webRequest.Headers.Add(HttpRequestHeader.CacheControl, "no-cache");
-                HttpWebResponse httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
+                HttpWebResponse httpWebResponse;
+                try
+                {
+                    httpWebResponse = (HttpWebResponse)webRequest.GetResponse();
+                }
+                catch (WebException ex)
+                {
+                    httpWebResponse = ex.Response as HttpWebResponse;
+                }
                 bool flag3 = httpWebResponse == null || httpWebResponse.StatusCode != HttpStatusCode.OK;
+                httpWebResponse?.Close();
                 if (flag3)
                 {
                     updatestatus.Text = "Could not connect";

@@ -12,7 +12,8 @@ using Xunit;
 
 namespace Cleanerr.Tests
 {
-    // Runs the program's own Main in an AppDomain of its own, against a server on this machine.
+    // Runs the program's own Main in an AppDomain of its own, from a copy of the build in a folder
+    // of its own, started from another folder, against a server on this machine.
     public class ProgramTests
     {
         private readonly Dictionary<string, byte[]> served = new Dictionary<string, byte[]>();
@@ -24,26 +25,32 @@ namespace Cleanerr.Tests
         public ProgramTests()
         {
             served["/generate_204"] = new byte[0];
-            served["/versioncleanerr.txt"] = Encoding.ASCII.GetBytes("1151");
-            Directory.SetCurrentDirectory(folder);
+            served["/versioncleanerr.txt"] = Encoding.ASCII.GetBytes("1151\r\n");
+            foreach (string file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            }
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(folder, "elsewhere")).FullName);
         }
 
         [Fact]
         public void NormalStartOpensTheMainWindowAndDeletesTheOldBuild()
         {
-            File.WriteAllText("oldCleanerr.exe", "old build");
+            File.WriteAllText(Path.Combine(folder, "oldCleanerr.exe"), "old build");
             Run();
             Assert.True(mainWindow);
             Assert.True(endedByItself);
-            Assert.False(File.Exists("oldCleanerr.exe"));
+            Assert.False(File.Exists(Path.Combine(folder, "oldCleanerr.exe")));
         }
 
-        [Fact]
-        public void OfflineStartSaysSoAndOpensNoMainWindow()
+        [Theory]
+        [InlineData("/generate_204", "No internet connection")]
+        [InlineData("/versioncleanerr.txt", "Could not connect")]
+        public void StartWithoutAnAnswerSaysSoAndOpensNoMainWindow(string missing, string shown)
         {
-            served.Remove("/generate_204");
+            served.Remove(missing);
             Run();
-            Assert.Equal("No internet connection", status);
+            Assert.Equal(shown, status);
             Assert.False(mainWindow);
         }
 
@@ -75,15 +82,14 @@ namespace Cleanerr.Tests
         [Fact]
         public void UpdateSwapsInTheNewBuildAndStartsIt()
         {
-            File.WriteAllText("Cleanerr.exe", "old build");
-            CompilerParameters parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(folder, "new.exe") };
+            CompilerParameters parameters = new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.GetFullPath("new.exe") };
             new CSharpCodeProvider().CompileAssemblyFromSource(parameters, "class Program { static void Main() { System.IO.File.WriteAllText(\"started\", \"\"); } }");
             served["/Cleanerr.exe"] = File.ReadAllBytes("new.exe");
             served["/versioncleanerr.txt"] = Encoding.ASCII.GetBytes("1152");
             Run();
             Assert.True(endedByItself);
-            Assert.Equal(served["/Cleanerr.exe"], File.ReadAllBytes("Cleanerr.exe"));
-            Assert.Equal("old build", File.ReadAllText("oldCleanerr.exe"));
+            Assert.Equal(served["/Cleanerr.exe"], File.ReadAllBytes(Path.Combine(folder, "Cleanerr.exe")));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Cleanerr.exe")), File.ReadAllBytes(Path.Combine(folder, "oldCleanerr.exe")));
             Assert.True(SpinWait.SpinUntil(() => File.Exists("started"), 10000));
         }
 
@@ -107,13 +113,12 @@ namespace Cleanerr.Tests
             server.Prefixes.Add("http://127.0.0.1:8151/");
             server.Start();
             new Thread(() => Serve(server)) { IsBackground = true }.Start();
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
-            AppDomainSetup setup = new AppDomainSetup { ApplicationBase = bin, ConfigurationFile = Path.Combine(bin, "Cleanerr.Tests.dll.config") };
+            AppDomainSetup setup = new AppDomainSetup { ApplicationBase = folder, ConfigurationFile = Path.Combine(folder, "Cleanerr.Tests.dll.config") };
             AppDomain domain = AppDomain.CreateDomain("Cleanerr", null, setup);
             Thread program = new Thread(() =>
             {
                 domain.DoCallBack(Watch);
-                domain.ExecuteAssembly(Path.Combine(bin, "Cleanerr.exe"), args);
+                domain.ExecuteAssembly(Path.Combine(folder, "Cleanerr.exe"), args);
             });
             program.SetApartmentState(ApartmentState.STA);
             program.Start();
