@@ -60,8 +60,7 @@ namespace Cleanerr
             path = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
             CenterToScreen();
             string processName = Process.GetCurrentProcess().ProcessName;
-            bool flag = !singleton.WaitOne(TimeSpan.Zero, exitContext: true);
-            if (flag)
+            if (!singleton.WaitOne(TimeSpan.Zero, exitContext: true))
             {
                 MessageBox.Show("There is already another instance running!");
                 System.Windows.Forms.Application.Exit();
@@ -124,8 +123,7 @@ namespace Cleanerr
             update2.Stop();
             MessageBox.Show("update2");
             string text = @"C:\Users\Public\Documents\CleanerrPath.txt";
-            bool flag = File.Exists(text);
-            if (flag)
+            if (File.Exists(text))
             {
                 using (StreamReader streamReader = File.OpenText(text))
                 {
@@ -137,8 +135,7 @@ namespace Cleanerr
                     streamReader.Close();
                 }
             }
-            bool flag2 = File.Exists(oldexepath) && string.Equals(Path.GetDirectoryName(Path.GetFullPath(oldexepath)), path, StringComparison.OrdinalIgnoreCase);
-            if (flag2)
+            if (File.Exists(oldexepath) && string.Equals(Path.GetDirectoryName(Path.GetFullPath(oldexepath)), path, StringComparison.OrdinalIgnoreCase))
             {
                 File.Delete(oldexepath);
                 File.Delete(text);
@@ -190,8 +187,7 @@ namespace Cleanerr
             FileInfo fileInfo = new FileInfo(Process.GetCurrentProcess().MainModule.FileName);
             DriveInfo driveInfo = new DriveInfo(fileInfo.Directory.Root.Name);
             string text = path + "/oldCleanerr.exe";
-            bool flag = File.Exists(text);
-            if (flag)
+            if (File.Exists(text))
             {
                 File.Delete(text);
             }            
@@ -227,8 +223,7 @@ namespace Cleanerr
             {
                 flag = false;
             }
-            bool flag2 = flag;
-            if (flag2)
+            if (flag)
             {
                 updatestatus.Text = "Checking for updates...";
             }
@@ -275,8 +270,7 @@ namespace Cleanerr
         }
         protected override void Dispose(bool disposing)
         {
-            bool flag = disposing && components != null;
-            if (flag)
+            if (disposing && components != null)
             {
                 components.Dispose();
             }
