@@ -99,8 +99,8 @@ namespace Cleanerr
                 {
                     using (StreamReader streamReader = new StreamReader(stream))
                     {
-                        string text = streamReader.ReadToEnd();
-                        if (version.ToString() != text.Trim())
+                        string latestVersion = streamReader.ReadToEnd();
+                        if (version.ToString() != latestVersion.Trim())
                         {
                             updatestatus.Text = "Starting update";
                             update2.Start();
@@ -149,13 +149,13 @@ namespace Cleanerr
             }
             new string(array);
             string text4 = "Cleanerr";
-            string text5 = path + "/" + text4 + ".exe";
-            string text6 = path + "/oldCleanerr.exe";
-            bool flag3 = File.Exists(text5);
-            if (flag3)
+            string exePath = path + "/" + text4 + ".exe";
+            string oldBuildPath = path + "/oldCleanerr.exe";
+            bool hadBuild = File.Exists(exePath);
+            if (hadBuild)
             {
-                File.Delete(text6);
-                File.Move(text5, text6);
+                File.Delete(oldBuildPath);
+                File.Move(exePath, oldBuildPath);
             }
             WebClient webClient = new WebClient();
             webClient.DownloadProgressChanged += myWebClient_DownloadProgressChanged;
@@ -166,17 +166,17 @@ namespace Cleanerr
             catch (WebException)
             {
                 webClient.Dispose();
-                File.Delete(text5);
-                if (flag3)
+                File.Delete(exePath);
+                if (hadBuild)
                 {
-                    File.Move(text6, text5);
+                    File.Move(oldBuildPath, exePath);
                 }
                 updatestatus.Text = "Could not connect";
                 return;
             }
-            long num = Convert.ToInt64(webClient.ResponseHeaders["Content-Length"]) / 1024L / 1024L;
+            long updateSizeMB = Convert.ToInt64(webClient.ResponseHeaders["Content-Length"]) / 1024L / 1024L;
             webClient.Dispose();
-            updatestatus.Text = "Downloading update Update size: " + num + " MB";
+            updatestatus.Text = "Downloading update Update size: " + updateSizeMB + " MB";
             Process.Start(path + "/" + text4 + ".exe");
             System.Windows.Forms.Application.Exit();
         }
@@ -186,10 +186,10 @@ namespace Cleanerr
             MessageBox.Show("update3");
             FileInfo fileInfo = new FileInfo(Process.GetCurrentProcess().MainModule.FileName);
             DriveInfo driveInfo = new DriveInfo(fileInfo.Directory.Root.Name);
-            string text = path + "/oldCleanerr.exe";
-            if (File.Exists(text))
+            string oldBuildPath = path + "/oldCleanerr.exe";
+            if (File.Exists(oldBuildPath))
             {
-                File.Delete(text);
+                File.Delete(oldBuildPath);
             }            
             if(startMinimized == false)
             {
