@@ -161,7 +161,7 @@ namespace Cleanerr
             webClient.DownloadProgressChanged += myWebClient_DownloadProgressChanged;
             try
             {
-                webClient.DownloadFile(ConfigurationManager.AppSettings["DownloadUrl"], path + "/" + text4 + ".exe");
+                webClient.DownloadFile(ConfigurationManager.AppSettings["DownloadUrl"], exePath);
             }
             catch (WebException)
             {
@@ -177,7 +177,7 @@ namespace Cleanerr
             long updateSizeMB = Convert.ToInt64(webClient.ResponseHeaders["Content-Length"]) / 1024L / 1024L;
             webClient.Dispose();
             updatestatus.Text = "Downloading update Update size: " + updateSizeMB + " MB";
-            Process.Start(path + "/" + text4 + ".exe");
+            Process.Start(exePath);
             System.Windows.Forms.Application.Exit();
         }
         private void Update3_Tick(object sender, EventArgs e)
